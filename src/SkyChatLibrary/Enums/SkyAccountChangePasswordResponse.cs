@@ -1,0 +1,10 @@
+namespace SkyChatLibrary
+{
+    public enum SkyAccountChangePasswordResponse
+    {
+        Changed,
+        IncorrectOldPassword,
+        AccountBanned,
+        AccountDoesntExist
+    }
+}

@@ -1,0 +1,10 @@
+namespace SkyChatLibrary
+{
+    public enum SkyCreateGroupResponse
+    {
+        Created,
+        AlreadyInAGroup,
+        IllegalTagOrName,
+        GroupTagInUse
+    }
+}

@@ -1,0 +1,10 @@
+namespace SkyChatLibrary
+{
+    public enum SkyInviteGroup
+    { 
+        Accepted,
+        Declined,
+        UserOffline,
+        ImproperPermissions
+    }
+}

@@ -1,0 +1,8 @@
+namespace SkyChatLibrary
+{
+    public enum SkyInviteResponse
+    { 
+        Decline,
+        Accept
+    }
+}

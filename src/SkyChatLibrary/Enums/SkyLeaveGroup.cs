@@ -1,0 +1,9 @@
+namespace SkyChatLibrary
+{
+    public enum SkyLeaveGroupResponse
+    {
+        UserRemoved,
+        YouAreNotInAGroup,
+        PermissionDenied
+    }
+}

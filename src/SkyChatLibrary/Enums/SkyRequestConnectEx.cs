@@ -1,0 +1,10 @@
+namespace SkyChatLibrary
+{
+    public enum SkyRequestConnectEx
+        { 
+            Accepted,
+            OutDated,
+            IpBanned,
+            InvalidNameSpace
+        }
+}
