@@ -415,7 +415,7 @@ namespace SkyChatLibrary
            SkyAccountChangePasswordResponse result = (SkyAccountChangePasswordResponse)dr.ReadByte();
            string newpassword = dr.ReadCString();
             OnEventClientPasswordChanged(result, newpassword);
-           if (result == SkyAccountChangePasswordResponse.ChangePasswordSuccess)
+           if (result == SkyAccountChangePasswordResponse.Changed)
            {
                Settings.Password = newpassword;
                SendLogin();
@@ -444,7 +444,7 @@ namespace SkyChatLibrary
         {
             SkyAccountCreate Response = (SkyAccountCreate)dr.ReadByte();
             OnEventClientAccountCreationResponse(Response);
-            if (Response == SkyAccountCreate.AccountCreateSuccess)
+            if (Response == SkyAccountCreate.AccountCreated)
             {
                 SendLogin();
             }
@@ -457,7 +457,7 @@ namespace SkyChatLibrary
             dr.ReadByte();
             this.ServerToken = dr.ReadInt32();
             OnEventClientConnectedResponse(Response);
-            if (Response == SkyRequestConnectEx.RequestConnectExSuccess)
+            if (Response == SkyRequestConnectEx.Accepted)
             {
                 if (ResetPassword)
                 {
@@ -487,7 +487,7 @@ namespace SkyChatLibrary
             {
                 SendCreateAccount();
             }
-            if (Response == SkyLogin.LoginSuccess)
+            if (Response == SkyLogin.Accepted)
             {
                 SendEnterChatEx();
             }
