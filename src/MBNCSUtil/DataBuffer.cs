@@ -91,9 +91,8 @@ namespace SkyChatLibrary.MBNCSUtil
 
         public void InsertNTString(string data)
         {
-            byte[] nt = Encoding.ASCII.GetBytes(data);
+            byte[] nt = Encoding.Unicode.GetBytes(data);
             byte[] tmp = new byte[2];
-            Array.Resize(ref nt, (nt.Length + 1));
             Insert(nt);
             Insert(tmp);
             

@@ -91,13 +91,13 @@ namespace SkyChatLibrary.MBNCSUtil
         /// <returns>Integer read.</returns>
         public Int64 ReadInt64()
         {
-            if ((BUFFER.Length - Position) >= 4)
+            if ((BUFFER.Length - Position) >= 8)
             {
-                Position += 4;
-                return (BUFFER[(Position - 4)]) +
-                       ((BUFFER[(Position - 3)] << 8)) +
-                       ((BUFFER[(Position - 2)] << 16)) +
-                       ((BUFFER[(Position - 1)] << 24));
+                Int64 result = 0;
+                for (int i = 0; i < 8; i++)
+                    result |= (Int64)BUFFER[Position + i] << (8 * i);
+                Position += 8;
+                return result;
             }
             else throw new Exception("Buffer too Small");
 

@@ -253,6 +253,7 @@ namespace SkyChatLibrary
         {
             if (Socket == null)
                 return;
+            this.m_Timer.Stop();
             passDisconnected(Socket);
             this.Socket.Disconnect(true);
         }
@@ -274,6 +275,16 @@ namespace SkyChatLibrary
         /// <param name="o"></param>
         private void SocketConnected(Object o)
         {
+            try
+            {
+                Socket.EndConnect((IAsyncResult)o);
+            }
+            catch (SocketException se)
+            {
+                passDisconnected(Socket);
+                passSocketException(se);
+                return;
+            }
             StartTimer();
             WaitForData();
             PassConnected(Socket);
@@ -339,7 +350,6 @@ namespace SkyChatLibrary
             }
             else
             {
-                passDataReceived(Socket, m_TempBuffer);
                 // Clear and reset the buffer.
                 m_Buffer = new byte[512];
                 WaitForData();

@@ -4,12 +4,12 @@ namespace SkyChatLibrary
 {
     public class SkyClientSettings : INotifyPropertyChanged
     {
-        public string Server { get; set; }
-        public int Port { get; set; }
-        public string Username { get; set; }
-        public string Password { get; set; }
-        public string Email { get; set; }
-        public string Channel { get; set; }
+        public string Server { get; set { field = value; OnPropertyChanged(this, new PropertyChangedEventArgs("Server")); } }
+        public int Port { get; set { field = value; OnPropertyChanged(this, new PropertyChangedEventArgs("Port")); } }
+        public string Username { get; set { field = value; OnPropertyChanged(this, new PropertyChangedEventArgs("Username")); } }
+        public string Password { get; set { field = value; OnPropertyChanged(this, new PropertyChangedEventArgs("Password")); } }
+        public string Email { get; set { field = value; OnPropertyChanged(this, new PropertyChangedEventArgs("Email")); } }
+        public string Channel { get; set { field = value; OnPropertyChanged(this, new PropertyChangedEventArgs("Channel")); } }
 
         #region INP Handler function and event
 
