@@ -99,7 +99,7 @@ namespace SkyChatLibrary.Tests
         public void ResettingThePasswordRetiresTheOldOne()
         {
             Probe alice = InChannel("alice");
-            alice.Client.SendSkyChat("/sync");
+            alice.Client.SendSkyChat("/sync"); // answered once the e-mail sent at login is stored
             alice.WaitFor("Error ERROR_MESSAGE");
 
             Probe reset = new Probe(server.Port, "alice");
