@@ -121,7 +121,7 @@ namespace SkyChatLibrary.MBNCSUtil
                     return NTString.ToString();
                 }
                 else
-                    NTString.Append((char)BUFFER[i]);
+                    NTString.Append((char)(BUFFER[i] | (BUFFER[i + 1] << 8)));
             }
             throw new Exception("No Trailing NT String Terminator found");
         }

@@ -15,7 +15,7 @@ namespace SkyChatLibrary.Tests
             db.InsertInt32(-123456789);
             db.InsertCString("héllo wörld");
             db.InsertInt64(0x123456789ABCL);
-            db.InsertNTString("abcd");
+            db.InsertNTString("abcd€Ω");
             db.InsertByte(9);
 
             DataReader dr = new DataReader(db.GetData());
@@ -24,7 +24,7 @@ namespace SkyChatLibrary.Tests
             Assert.Equal(-123456789, dr.ReadInt32());
             Assert.Equal("héllo wörld", dr.ReadCString());
             Assert.Equal(0x123456789ABCL, dr.ReadInt64());
-            Assert.Equal("abcd", dr.ReadNTString());
+            Assert.Equal("abcd€Ω", dr.ReadNTString());
             Assert.Equal(9, dr.ReadByte());
             Assert.Equal((uint)dr.Position, db.Count);
         }

@@ -44,7 +44,6 @@ namespace SkyChatLibrary.Tests
             Probe probe = new Probe(((IPEndPoint)listener.LocalEndpoint).Port, "alice");
             probe.Client.Connect();
             using Socket socket = listener.AcceptSocket();
-            listener.Stop();
 
             socket.Send(News("one").Concat(News("two")).ToArray());
             probe.WaitFor("News one");
@@ -69,6 +68,16 @@ namespace SkyChatLibrary.Tests
                 socket.Send(Packet(SkyPackets.SC_CHATEVENT, body));
                 probe.WaitFor(names[(int)chatEvent] + " " + chatEvent + " bob text");
             }
+
+            // A packet cut short by a dropped connection is not carried into the next connection.
+            socket.Send(News("lost")[..3]);
+            socket.Shutdown(SocketShutdown.Send);
+            probe.WaitFor("Disconnected");
+            probe.Client.Connect();
+            using Socket second = listener.AcceptSocket();
+            listener.Stop();
+            second.Send(News("five"));
+            probe.WaitFor("News five");
         }
 
         [Fact]

@@ -212,6 +212,7 @@ namespace SkyChatLibrary
 
                 IPAddress IP = ResolveIp(server);
                 this.Socket = new Socket(IP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                this.m_TempBuffer = new byte[0];
 
                 Socket.BeginConnect(IP, port, m_SocketConnected, Socket);
             }
