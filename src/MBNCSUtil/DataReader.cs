@@ -28,7 +28,7 @@ namespace SkyChatLibrary.MBNCSUtil
         {
             if ((BUFFER.Length - Position) >= 1)
             {
-                byte result = BUFFER[0 + Position];
+                byte result = BUFFER[Position];
                 Position++;
                 return result;
             }
@@ -40,15 +40,14 @@ namespace SkyChatLibrary.MBNCSUtil
         /// <returns>that string</returns>
         public string ReadCString()
         {
-            for (int i = 0 + Position; i < BUFFER.Length; i++)
+            for (int i = Position; i < BUFFER.Length; i++)
             {
                 if (BUFFER[i] == '\0')
                 {
-                    byte[] temp2 = new byte[(i - (0 + Position))];
-                    for (int x = 0 + Position; x < i; x++) temp2[(x - (0 + Position))] = BUFFER[x];
+                    byte[] temp = new byte[(i - Position)];
+                    for (int x = Position; x < i; x++) temp[(x - Position)] = BUFFER[x];
                     Position = (i + 1);
-                    UTF8Encoding ce = new UTF8Encoding();
-                    return ce.GetString(temp2);
+                    return Encoding.UTF8.GetString(temp);
                 }
             }
             throw new Exception("No trailing string terminator found.");
