@@ -273,12 +273,12 @@ namespace SkyChatLibrary
         /// <summary>
         /// This is the callback that is called at th end of the connect process.
         /// </summary>
-        /// <param name="o"></param>
-        private void SocketConnected(Object o)
+        /// <param name="asyn"></param>
+        private void SocketConnected(IAsyncResult asyn)
         {
             try
             {
-                Socket.EndConnect((IAsyncResult)o);
+                Socket.EndConnect(asyn);
             }
             catch (SocketException se)
             {
@@ -299,10 +299,10 @@ namespace SkyChatLibrary
             {
                 Socket.BeginReceive(m_Buffer, 0, m_Buffer.Length, SocketFlags.None, m_SocketDataArrival, Socket);
             }
-            catch (SocketException SockExecpt)
+            catch (SocketException se)
             {
                 passDisconnected(Socket);
-                passSocketException(SockExecpt);
+                passSocketException(se);
             }
             catch (Exception ex)
             {
@@ -322,10 +322,10 @@ namespace SkyChatLibrary
             {
                 recvLen = Socket.EndReceive(asyn);
             }
-            catch (SocketException SockExecpt)
+            catch (SocketException se)
             {
                 passDisconnected(Socket);
-                passSocketException(SockExecpt);
+                passSocketException(se);
                 return;
             }
             catch (Exception ex)
@@ -359,8 +359,7 @@ namespace SkyChatLibrary
 
             while (m_TempBuffer.Length > 3 && m_TempBuffer.Length >= len && len > 0)
             {
-                byte[] data_recv;
-                data_recv = new byte[len];
+                byte[] data_recv = new byte[len];
 
                 Array.Copy(m_TempBuffer, 0, data_recv, 0, len);
 
@@ -386,7 +385,7 @@ namespace SkyChatLibrary
             {
                 if (ipAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    return new IPAddress(ipAddress.GetAddressBytes());
+                    return ipAddress;
                 }
             }
             return null;
