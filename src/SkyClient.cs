@@ -547,7 +547,7 @@ namespace SkyChatLibrary
             DataBuffer db = new DataBuffer();
             db.InsertCString(Settings.Username);
             db.InsertCString(Settings.Password);
-            db.InsertInt32((int)0);
+            db.InsertInt32(0);
             //server doesn't matter
             SendSkyPacket(SkyPackets.SC_CREATEACCOUNT, db);
         }
